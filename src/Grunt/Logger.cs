@@ -15,7 +15,7 @@ namespace Grunt
         private readonly string _user;
         private readonly bool _debug;
 
-        public Logger(string logFile, string version, bool debug)
+        public Logger(string logFile, string version, bool debug = false)
         {
             _logFile = logFile;
             _version = version;
