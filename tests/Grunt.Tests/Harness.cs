@@ -25,8 +25,7 @@ namespace Grunt.Tests
 
         public TenantServer()
         {
-            string cert = Path.Combine(Path.GetTempPath(), "grunt-tests-cert");
-            Harness.Exec("bash", $"\"{Harness.Stubs}make-cert\" \"{cert}\"").WaitForExit();
+            string cert = Harness.Exec("bash", $"\"{Harness.Stubs}make-cert\"").StandardOutput.ReadToEnd().Trim();
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;

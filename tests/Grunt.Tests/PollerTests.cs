@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Microsoft.Win32;
@@ -76,10 +77,11 @@ namespace Grunt.Tests
         }
 
         [Fact]
-        public void New_pc_shows_once_an_unknown_condition_is_logged_and_limitrepeat_holds_a_condition_back()
+        public void New_pc_shows_once_uptime_needs_30_days_an_unknown_condition_is_logged_and_limitrepeat_holds_a_condition_back()
         {
             _server.Serve(Row(1, new { condition = "new-pc" }), Row(2, new { condition = "full-moon" }),
-                          Row(3, new { condition = "third-a1", limitrepeat = "24" }));
+                          Row(3, new { condition = "third-a1", limitrepeat = "24" }), Row(4, new { condition = "uptime", limitrepeat = "24" }));
+            bool up30Days = double.Parse(File.ReadAllText("/proc/uptime").Split(' ')[0], CultureInfo.InvariantCulture) >= 30 * 86400;
             using var agent = new Agent(_server.Address);
             agent.Settings = new JObject { ["A1_FIRST_OBSERVED"] = Stamp(TimeSpan.FromDays(-20)) };
             string flag = Path.Combine(agent.RunDir, @"C:\Program Files\IxvoTor", "flags", "grunt-new-pc");
@@ -87,7 +89,7 @@ namespace Grunt.Tests
             File.WriteAllText(flag, "");
 
             string shown = agent.Poll();
-            Assert.Equal(new[] { 1, 3 }, Enumerable.Range(1, 3).Where(id => shown.Contains(Shown(id))));
+            Assert.Equal(up30Days ? new[] { 1, 3, 4 } : new[] { 1, 3 }, Enumerable.Range(1, 4).Where(id => shown.Contains(Shown(id))));
             Assert.False(File.Exists(flag));
             Assert.Contains("Unknown condition: full-moon", agent.Log);
             Assert.NotNull(agent.Settings["IDLEREC3"]);
