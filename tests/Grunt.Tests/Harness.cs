@@ -77,9 +77,6 @@ namespace Grunt.Tests
             set { Directory.CreateDirectory(SettingsDir); File.WriteAllText(Path.Combine(SettingsDir, "Grunt.json"), value.ToString()); }
         }
 
-        // A new Poller, as after a restart
-        public void Reload() => _poller = null;
-
         // One poll cycle; returns the toasts it showed
         public string Poll()
         {
