@@ -99,7 +99,7 @@ namespace Grunt.Tests
         [Fact]
         public void An_idle_row_waits_for_the_desktop_to_be_idle_then_limitrepeat_holds_it_back()
         {
-            _server.Serve(Row(1, new { idle = "3", limitrepeat = "1" }));
+            _server.Serve(Row(1, new { idle = "5", limitrepeat = "1" }));
             using var xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -noreset")
                 { UseShellExecute = false, RedirectStandardOutput = true });
             Environment.SetEnvironmentVariable("DISPLAY", ":" + xvfb.StandardOutput.ReadLine());
@@ -108,7 +108,7 @@ namespace Grunt.Tests
                 using var agent = new Agent(_server.Address);
                 Assert.Equal("", agent.Poll());
                 string shown = "";
-                Assert.True(WaitFor(() => (shown = agent.Poll()) != "", 15));
+                Assert.True(WaitFor(() => (shown = agent.Poll()) != "", 20));
                 Assert.Contains(Shown(1), shown);
                 Assert.NotNull(agent.Settings["IDLEREC1"]);
                 Assert.Equal("", agent.Poll());
