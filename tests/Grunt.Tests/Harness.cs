@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -69,7 +69,8 @@ namespace Grunt.Tests
                 { Server = server, TenantDisplayName = "IxvoTor IT", Tenant = tenant, Client = "TEST-PC" }));
         }
 
-        public string Log => File.Exists(Path.Combine(SettingsDir, "activity.txt")) ? File.ReadAllText(Path.Combine(SettingsDir, "activity.txt")) : "";
+        public string ActivityLog => Path.Combine(SettingsDir, "activity.txt");
+        public string Log => File.Exists(ActivityLog) ? File.ReadAllText(ActivityLog) : "";
 
         public JObject Settings
         {
@@ -127,6 +128,9 @@ namespace Grunt.Tests
 
         // How a toast shows a row's subtitle
         public static string Shown(int id) => $"<text>Row {id}</text>";
+
+        // Which of rows 1..rows the toasts show
+        public static int[] ShownRows(string toasts, int rows) => Enumerable.Range(1, rows).Where(id => toasts.Contains(Shown(id))).ToArray();
 
         public static string Stamp(TimeSpan fromNow) => DateTime.Now.Add(fromNow).ToString("yyyy-MM-dd HH:mm:ss");
 

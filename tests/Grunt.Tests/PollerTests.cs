@@ -28,7 +28,7 @@ namespace Grunt.Tests
             using var agent = new Agent(_server.Address);
 
             string shown = agent.Poll();
-            Assert.Equal(new[] { 1, 3, 5 }, Enumerable.Range(1, 6).Where(id => shown.Contains(Shown(id))));
+            Assert.Equal(new[] { 1, 3, 5 }, ShownRows(shown, 6));
             Assert.Null(agent.Settings["ID1"]);
             Assert.Contains(Shown(1), agent.Poll());
         }
@@ -42,7 +42,7 @@ namespace Grunt.Tests
             using var agent = new Agent(_server.Address);
 
             string shown = agent.Poll();
-            Assert.Equal(new[] { 3 }, Enumerable.Range(1, 3).Where(id => shown.Contains(Shown(id))));
+            Assert.Equal(new[] { 3 }, ShownRows(shown, 3));
         }
 
         [Fact]
@@ -61,7 +61,7 @@ namespace Grunt.Tests
                     { A1Line(-20, "Finished action execution"), A1Line(-10, "Finished action execution"), A1Line(-1, "Started action execution") });
 
                 string shown = agent.Poll();
-                Assert.Equal(new[] { 1, 2 }, Enumerable.Range(1, 3).Where(id => shown.Contains(Shown(id))));
+                Assert.Equal(new[] { 1, 2 }, ShownRows(shown, 3));
                 Assert.Null(agent.Settings["A1_FIRST_OBSERVED"]);
             }
 
@@ -72,7 +72,7 @@ namespace Grunt.Tests
 
                 agent.Settings = new JObject { ["A1_FIRST_OBSERVED"] = Stamp(TimeSpan.FromDays(-20)) };
                 string shown = agent.Poll();
-                Assert.Equal(new[] { 1, 3 }, Enumerable.Range(1, 3).Where(id => shown.Contains(Shown(id))));
+                Assert.Equal(new[] { 1, 3 }, ShownRows(shown, 3));
             }
         }
 
@@ -89,7 +89,7 @@ namespace Grunt.Tests
             File.WriteAllText(flag, "");
 
             string shown = agent.Poll();
-            Assert.Equal(up30Days ? new[] { 1, 3, 4 } : new[] { 1, 3 }, Enumerable.Range(1, 4).Where(id => shown.Contains(Shown(id))));
+            Assert.Equal(up30Days ? new[] { 1, 3, 4 } : new[] { 1, 3 }, ShownRows(shown, 4));
             Assert.False(File.Exists(flag));
             Assert.Contains("Unknown condition: full-moon", agent.Log);
             Assert.NotNull(agent.Settings["IDLEREC3"]);
@@ -121,7 +121,6 @@ namespace Grunt.Tests
         {
             _server.Serve(Row(1, new { subtitle = "" }));
             using var agent = new Agent(_server.Address);
-            string log = Path.Combine(agent.SettingsDir, "activity.txt");
             const string skip = "1: skip — missing subtitle or message";
 
             Assert.Equal("", agent.Poll());
@@ -131,7 +130,7 @@ namespace Grunt.Tests
             agent.Poll();
             Assert.Contains(skip, agent.Log);
 
-            File.Delete(log);
+            File.Delete(agent.ActivityLog);
             agent.Settings = new JObject { ["debug"] = false };
             using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\IxvoTor\Grunt"))
                 key.SetValue("debug", 1);
@@ -145,13 +144,12 @@ namespace Grunt.Tests
         {
             _server.Serve();
             using var agent = new Agent(_server.Address);
-            string log = Path.Combine(agent.SettingsDir, "activity.txt");
 
             Assert.Equal("", agent.Poll());
             agent.Poll();
-            var twice = File.ReadAllLines(log);
+            var twice = File.ReadAllLines(agent.ActivityLog);
             agent.Poll();
-            var thrice = File.ReadAllLines(log);
+            var thrice = File.ReadAllLines(agent.ActivityLog);
 
             Assert.EndsWith("Server returned no rows", twice[twice.Length - 2]);
             Assert.EndsWith("The previous entry repeats every minute since", twice.Last());
